@@ -50,6 +50,8 @@ namespace BulletEngine
             // Common Graphics Creation
             m_GraphicsManager = new GraphicsDeviceManager(this);
             m_GraphicsManager.PreferMultiSampling = true;
+            // MonoGame's OpenGL port asks for 32 samples, which drivers refuse; 4 is widely supported.
+            m_GraphicsManager.PreparingDeviceSettings += (sender, e) => e.GraphicsDeviceInformation.PresentationParameters.MultiSampleCount = 4;
             m_GraphicsManager.PreferredBackBufferWidth = 1280;
             m_GraphicsManager.PreferredBackBufferHeight = 720;
             m_GraphicsManager.PreferredBackBufferFormat = SurfaceFormat.Color;

@@ -82,7 +82,7 @@ namespace BulletEngine
             else
             {
                 // Select player storage
-                if (ShowingDeviceSelectGuide == DeviceSelectGuideState.NotShowing)
+                if (ShowingDeviceSelectGuide == DeviceSelectGuideState.NotOpened)
                     OpenPlayerStorageDevice(gamer);
             }
 
