@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
 using Microsoft.Xna.Framework.Storage;
 using GameStateManagement;
 using BulletEngine;
@@ -79,15 +78,15 @@ namespace GameStateManagement {
                 // wait for the storage device select screen to close..
                 if (this.ControllingPlayer != null) {
                     BulletEngine.GamePlayerData playerData = ShootingRange.GameShell.GetTheGame().GetPlayerData((PlayerIndex)ControllingPlayer);
-                    BulletEngine.GameSaveData.DeviceSelectGuideState state = (playerData == null)? BulletEngine.GameSaveData.DeviceSelectGuideState.Closed: playerData.WaitForSelectStorageDevice();
+                    BulletEngine.GameSaveData.DeviceSelectGuideState state = (playerData == null)? BulletEngine.GameSaveData.DeviceSelectGuideState.Cancelled: playerData.WaitForSelectStorageDevice();
 
                     switch (state) {
                         // if storage is unavailable still wait for it to be resolved.
-                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Unavailable:
+                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Open:
                             break;
                         // okay to draw main menu.
-                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Ready:
-                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Closed:
+                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Succeeded:
+                        case BulletEngine.GameSaveData.DeviceSelectGuideState.Cancelled:
                             bDoUpdate = true;
                             break;
                     }

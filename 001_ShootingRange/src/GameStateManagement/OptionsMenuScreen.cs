@@ -11,6 +11,7 @@ using ShootingRange;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using System.IO.IsolatedStorage;
+using BulletEngine;
 
 namespace GameStateManagement
 {

@@ -215,7 +215,7 @@ namespace ShootingRange
 
             tempColor = this.TextColor * (this.Alpha / 255.0f);
 
-            GameShell.DrawJustifiedText(text, textPos, textOnLeft ? GameShell.ETextJustify.Left : GameShell.ETextJustify.Right, tempColor, spriteBatch);
+            GameShell.DrawJustifiedText(text, textPos, textOnLeft ? GameShell.ETextJustify.LeftMid : GameShell.ETextJustify.RightMid, tempColor, spriteBatch);
         }
     }
 }

@@ -470,8 +470,8 @@ namespace ShootingRange
 
         void DrawHighScores(GraphicsDevice device)
         {
-            // Trainning doesn't have high scores just yet
-            if (gameTypes[currentGameType] != ShootingRangeGame.EGameType.Trainning)
+            // Free play doesn't have high scores
+            if (gameTypes[currentGameType] != ShootingRangeGame.EGameType.FreePlay)
             {
                 Viewport viewport = device.Viewport;
                 Point textOrigin = new Point(viewport.TitleSafeArea.Left + (int)(0.5 * (viewport.TitleSafeArea.Width)), (int)(viewport.TitleSafeArea.Top + (0.25 * (viewport.TitleSafeArea.Bottom)) - viewport.TitleSafeArea.Top));

@@ -25,7 +25,7 @@ namespace ShootingRange {
 
         // Constants and member variables.
 
-        public ListSelectScreen(string menuTitle, T[] itemList, int listIndexStart, GetStringDescription stringFunc, IsItemLocked itemLockFunc, OnItemSelected itemSelectFunc, DrawHighlightedItem itemHighlightDrawFunc)
+        public ListSelectScreen(string menuTitle, T[] itemList, int listIndexStart, GetStringDescription stringFunc, IsItemLocked itemLockFunc, OnItemSelected itemSelectFunc, DrawHighlightedItem itemHighlightDrawFunc = null)
             : base(menuTitle) {
 
             // Save function references.
