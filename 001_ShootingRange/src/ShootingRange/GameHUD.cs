@@ -296,7 +296,7 @@ namespace ShootingRange
         Vector2 botRightCorner = new Vector2(device.Viewport.TitleSafeArea.Right, device.Viewport.TitleSafeArea.Bottom);
         Vector2 stickGripLoc = botRightCorner + new Vector2(-200, -250);
         Vector2 textOrigin = stickGripLoc;
-        ButtonText.Buttons gripButton = m_RifleInput.Handedness == RifleInput.ETriggerHand.Right ? ButtonText.Buttons.Right_Thumbstick_Right :  ButtonText.Buttons.Left_Thumbstick_Right;
+        ButtonText.Buttons gripButton = m_RifleInput.Handedness == RifleInput.EHandedness.RightHanded ? ButtonText.Buttons.RightThumbstick :  ButtonText.Buttons.LeftThumbstick;
         Vector2 buttonMsmt = GameShell.DrawButtonText(gripButton, textOrigin, GameShell.ETextJustify.LeftTop, Color.White, batch);
         textOrigin += new Vector2(buttonMsmt.X, 0);
         batch.Draw(m_StickGripTex, textOrigin, m_GripStickColor);
@@ -337,7 +337,7 @@ namespace ShootingRange
         else
           gripHandText += "\n stable";
 
-        string stickHandText = m_RifleInput.Handedness == RifleInput.ETriggerHand.Right ? "Right stick" : "Left stick";
+        string stickHandText = m_RifleInput.Handedness == RifleInput.EHandedness.RightHanded ? "Right stick" : "Left stick";
         Vector2 textJustify = stickGripLoc + new Vector2(-60, -20);
         gripHandText = stickHandText + " is:\n" + gripHandText;
         Vector2 handMsmt = GameShell.DrawJustifiedText(gripHandText, textJustify, GameShell.ETextJustify.LeftBottom, stickColor, batch);

@@ -215,7 +215,7 @@ namespace ShootingRange
         static bool bAlreadyDrawing = false;
         public override void PreDraw3D(ref RenderSettings settings, ETechnique technique)
         {
-            if ((technique != ETechnique.Shadow && !bAlreadyDrawing))
+            if ((technique != ETechnique.CreateShadowMap && !bAlreadyDrawing))
             {
                 bAlreadyDrawing = true;
 

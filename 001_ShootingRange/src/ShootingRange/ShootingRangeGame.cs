@@ -49,6 +49,7 @@ namespace ShootingRange
 			Rifle,
 			TargetCloseUp,
 			BulletCam,
+			Invalid,
 		};
 
 		protected SceneManager m_SceneManager;
@@ -391,7 +392,7 @@ namespace ShootingRange
 		public override void Draw(DualGameTime gameTime, GraphicsDevice GraphicsDevice)
 		{
 			float aspectRatio = GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height;
-			SceneManager.CreateProjectionMatrices((float)m_FOV, aspectRatio, 0.1f, 10000f, ref m_ProjMatrixNear, ref m_ProjMatrixFar);
+			SceneManager.CreateProjectionMatrices((float)m_FOV, aspectRatio, 0.1f, 10000f, out m_ProjMatrixNear, out m_ProjMatrixFar);
 
 			Vector3 cameraPos;
 

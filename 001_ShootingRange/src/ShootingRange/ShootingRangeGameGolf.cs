@@ -35,7 +35,8 @@ namespace ShootingRange
                 gameDifficulty,
                 chosenRifle,
                 targetDist: 0,                          // don't care
-                targetStyle: (chosenRifle.ReticleStyle == Reticle.EStyle.ACOG_M193) ? Target.EStyle.Wear40cm : Target.EStyle.Bullseye
+                targetStyle: (chosenRifle.ReticleStyle == Reticle.EStyle.ACOG_M193) ? Target.EStyle.Wear40cm : Target.EStyle.Bullseye,
+                altitudeMeters: 0
             )
         {
             // The course always begins at target 1; Update advances this index and AllowFire reads

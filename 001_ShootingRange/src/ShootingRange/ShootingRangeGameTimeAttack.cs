@@ -24,7 +24,7 @@ namespace ShootingRange
             EGameDifficulty gameDifficulty,
             Rifle.RifleProperties chosenRifle
         )
-            : base(launchPlayer, EGameType.TimeAttack, gameDifficulty, chosenRifle, targetDist: 200, targetStyle: Target.EStyle.Bullseye)
+            : base(launchPlayer, EGameType.TimeAttack, gameDifficulty, chosenRifle, targetDist: 200, targetStyle: Target.EStyle.Bullseye, altitudeMeters: 0)
         {
             // Both flags start off so that early shots don't switch the view; OnFire turns them on
             // for the tenth shot only.

@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using BulletEngine;
+using VertexPosition = BulletEngine.VertexPosition;
 
 namespace ShootingRange
 {
@@ -15,6 +16,7 @@ namespace ShootingRange
             Silhouette,
             Grid,
             Zombie,
+            Wear40cm,
         }
 
         public string TextToShowBelowTarget;
@@ -176,7 +178,7 @@ namespace ShootingRange
         {
             if (!String.IsNullOrEmpty(TextToShowBelowTarget))
             {
-                if (technique == SceneObject.ETechnique.DrawShadow || technique == SceneObject.ETechnique.DrawAttributes)
+                if (technique == SceneObject.ETechnique.CreateShadowMap || technique == SceneObject.ETechnique.LightWithShadowMap)
                 {
                     if (m_TextRenderTarget == null || m_TextTexture == null || m_CachedTextToShowBelowTarget != TextToShowBelowTarget)
                     {
