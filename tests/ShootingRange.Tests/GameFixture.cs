@@ -246,13 +246,13 @@ namespace ShootingRange.Tests
     public static class Nav
     {
         /// <summary>
-        /// Gets to an active main menu from wherever the game is.
+        /// Gets to a new, active main menu from wherever the game is.
         /// </summary>
         public static IEnumerable MainMenu(GameShell game)
         {
             if (Peek.Top(game) is TitleScreen)
                 yield return Pad.Press(Pad.Start);
-            else if (!(Peek.Top(game) is MainMenuScreen))
+            else
                 game.ReturnToMenu(PlayerIndex.One);
             yield return Pad.Until(() => Peek.Top(game) is MainMenuScreen && Peek.Top(game).ScreenState == ScreenState.Active, "main menu");
         }
