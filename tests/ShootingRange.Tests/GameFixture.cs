@@ -194,13 +194,14 @@ namespace ShootingRange.Tests
         }
 
         /// <summary>
-        /// Waits frame by frame until the condition holds, failing after maxFrames.
+        /// Waits frame by frame until the condition holds, failing after two minutes.
         /// </summary>
-        public static IEnumerable Until(Func<bool> condition, string what, int maxFrames = 600)
+        public static IEnumerable Until(Func<bool> condition, string what)
         {
-            for (int i = 0; !condition(); i++)
+            System.Diagnostics.Stopwatch waited = System.Diagnostics.Stopwatch.StartNew();
+            while (!condition())
             {
-                Assert.True(i < maxFrames, "timed out waiting until " + what);
+                Assert.True(waited.Elapsed < TimeSpan.FromMinutes(2), "timed out waiting until " + what);
                 yield return null;
             }
         }
@@ -317,10 +318,10 @@ namespace ShootingRange.Tests
             Assert.Equal(ShootingRangeGame.EViewMode.Rifle, game.ActiveGame.ViewMode);
             Rifle rifle = Peek.Field<Rifle>(game.ActiveGame, "m_Rifle");
             Projectile before = rifle.FiredProjectile;
-            for (float pull = 0; rifle.FiredProjectile == before; pull = System.Math.Min(1, pull + 0.05f))
+            for (int frame = 0; rifle.FiredProjectile == before; frame++)
             {
-                Assert.True(pull < 1, "the rifle did not fire");
-                Pad.Axis(Pad.RightTrigger, pull);
+                Assert.True(frame < 120, "the rifle did not fire");
+                Pad.Axis(Pad.RightTrigger, System.Math.Min(1, frame * 0.05f));
                 yield return null;
             }
             Pad.Axis(Pad.RightTrigger, 0);

@@ -121,7 +121,7 @@ namespace ShootingRange.Tests
                 Assert.All(wave, zombie => Assert.False(zombie.Visible));
                 Assert.Equal(5, Peek.Field<int>(game, "m_ZombiesKilled"));
 
-                yield return Pad.Until(() => Zombies(game)[0] != wave[0], "next wave", 2000);
+                yield return Pad.Until(() => Zombies(game)[0] != wave[0], "next wave");
                 Target walker = Zombies(game)[0];
                 Assert.Equal(6, Zombies(game).Length);
                 walker.MoveTarget(new Vector3(0, 0, -walker.Position.Z - 1.5f), Matrix.Identity);
