@@ -216,6 +216,8 @@ namespace BulletEngine
 
         private void CreateShadowMap(SceneLightShadow light, ref SceneObject.RenderSettings baseSettings)
         {
+            RenderTargetBinding[] callerTargets = baseSettings.GraphicsDevice.GetRenderTargets();
+            Viewport callerViewport = baseSettings.GraphicsDevice.Viewport;
             baseSettings.GraphicsDevice.SetRenderTarget(light.ShadowMapRT);
             baseSettings.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.White, 1.0f, 0);
             
@@ -258,7 +260,8 @@ namespace BulletEngine
 
             tempShadowCasters.Clear();
 
-            baseSettings.GraphicsDevice.SetRenderTarget(null);
+            baseSettings.GraphicsDevice.SetRenderTargets(callerTargets);
+            baseSettings.GraphicsDevice.Viewport = callerViewport;
 
             light.SetShadowMapTexture(light.ShadowMapRT);
         }

@@ -205,7 +205,7 @@ namespace BulletEngine
             // Distance reduces the sound level, everything closer than 1 meter counts as 1 meter
             float distance = instance.IsAmbient ? 1.0f : (m_ListenerPosition - instance.PublicState.Position).Length();
             distance = Math.Max(1.0f, distance);
-            double dBDifference = Math.Max(0f, baseLevel - instance.PublicState.dBPressureLevel / distance);
+            double dBDifference = Math.Max(0f, baseLevel - (instance.PublicState.dBPressureLevel - 20.0 * Math.Log10(distance)));
 
 
 
@@ -257,6 +257,8 @@ namespace BulletEngine
             // We've most likely hit the hardware instance limit, discard this playing instance.
             catch (InstancePlayLimitException)
             {
+                if (instance.Effect != null)
+                    instance.Effect.Dispose();
                 instance.PublicState.State = SoundState.Stopped;
             }
 
@@ -287,6 +289,8 @@ namespace BulletEngine
             // We've most likely hit the hardware instance limit, discard this playing instance.
             catch (InstancePlayLimitException)
             {
+                if (instance.Effect != null)
+                    instance.Effect.Dispose();
                 instance.PublicState.State = SoundState.Stopped;
             }
 
@@ -301,6 +305,7 @@ namespace BulletEngine
             {
                 anEffect.Effect.Stop();
                 anEffect.UpdateState();
+                anEffect.Effect.Dispose();
             }
             m_PlayingEffects.Clear();
         }

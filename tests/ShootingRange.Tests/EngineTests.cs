@@ -1,5 +1,7 @@
+using System;
 using System.Collections;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using BulletEngine;
 using Xunit;
@@ -63,6 +65,64 @@ namespace ShootingRange.Tests
                 graph.AddValue(7);
                 graph.GetMinMaxMean(out min, out max, out mean);
                 Assert.Equal(new[] { 7f, 7f, 7f }, new[] { min, max, mean });
+                yield break;
+            }
+        }
+
+        class DrawProbe : SceneObject
+        {
+            public RenderTargetBinding[] Targets;
+            public Viewport Viewport;
+
+            public DrawProbe(SceneManager scene) : base(scene, 0) { }
+
+            public override void Draw3D(ref RenderSettings settings, ETechnique technique)
+            {
+                Targets = settings.GraphicsDevice.GetRenderTargets();
+                Viewport = settings.GraphicsDevice.Viewport;
+            }
+        }
+
+        [Fact]
+        public void ShadowedSceneIsLitInTheCallersTargetAndViewport()
+        {
+            m_Fixture.Run(Script());
+            IEnumerable Script()
+            {
+                GraphicsDevice device = m_Fixture.Game.GraphicsDevice;
+                SceneManager scene = new SceneManager(m_Fixture.Game);
+                new SceneLightShadow(scene, new Vector3(1, -1, -1), Color.White).Initialize();
+                DrawProbe probe = new DrawProbe(scene);
+                RenderTarget2D target = new RenderTarget2D(device, 64, 64, false, SurfaceFormat.Color, DepthFormat.Depth24);
+                Viewport corner = new Viewport(8, 8, 32, 32);
+
+                device.SetRenderTarget(target);
+                scene.DrawScene(Matrix.Identity, Matrix.Identity, Matrix.Identity, Vector3.Zero, corner, device, true);
+                device.SetRenderTarget(null);
+
+                Assert.Same(target, probe.Targets[0].RenderTarget);
+                Assert.Equal(corner.Bounds, probe.Viewport.Bounds);
+                yield break;
+            }
+        }
+
+        [Fact]
+        public void PositionedSoundsFallOffTwentyDecibelsPerTenfoldDistance()
+        {
+            m_Fixture.Run(Script());
+            IEnumerable Script()
+            {
+                SoundManager sounds = new SoundManager(m_Fixture.Game);
+                SoundEffect shot = m_Fixture.Game.Content.Load<SoundEffect>("Sound/RifleShot");
+                sounds.PlayEffect(shot, new Vector3(0, 0, -1), 120, false);
+                sounds.PlayEffect(shot, new Vector3(0, 0, -10), 120, false);
+                IList playing = Peek.Field<IList>(sounds, "m_PlayingEffects");
+                float near = Peek.Field<SoundEffectInstance>(playing[0], "Effect").Volume;
+                float far = Peek.Field<SoundEffectInstance>(playing[1], "Effect").Volume;
+                sounds.ClearAllEffects();
+
+                // 20 dB less intensity is a tenth of it: the square root of that in amplitude.
+                Assert.Equal(Math.Sqrt(0.1), far / near, 3);
                 yield break;
             }
         }
