@@ -324,7 +324,8 @@ namespace ShootingRange.Tests
                 Pad.Axis(Pad.RightTrigger, System.Math.Min(1, frame * 0.05f));
                 yield return null;
             }
-            Pad.Axis(Pad.RightTrigger, 0);
+            // SDL maps the trigger's whole axis range onto 0..1: the lowest value releases it.
+            Pad.Axis(Pad.RightTrigger, -1);
             yield return Pad.Until(() => !rifle.FiredProjectile.Enabled, "the bullet to land");
         }
     }

@@ -35,6 +35,11 @@ namespace ShootingRange.Tests
                 bool isX;
                 Assert.True(target.ScoreBulletImpactBullseye(impacts[0], out isX) > 0);
                 Assert.True(Peek.Field<ICollection>(Peek.Field<ParticleSystem>(impacts[0], "m_ParticleSystem"), "m_Vertices").Count > 0);
+
+                // The next shot releases the last bullet's environment map.
+                Projectile first = Peek.Field<Rifle>(Game.ActiveGame, "m_Rifle").FiredProjectile;
+                yield return Nav.AimAndFire(Game);
+                Assert.True(Peek.Field<Microsoft.Xna.Framework.Graphics.RenderTargetCube>(first, "m_EnvMapRenderTarget").IsDisposed);
             }
         }
 

@@ -218,8 +218,8 @@ namespace ShootingRange
             Vector3 projPos = m_ActiveRifle.FiredProjectile.Position;
             Vector3 vNorm = Vector3.Normalize(m_ActiveRifle.FiredProjectile.Velocity);
             Vector3 cameraPos = projPos - vNorm * (m_ActiveRifle.FiredProjectile.Properties.Length);
-            Vector3 labelPage = Vector3.Transform(cameraPos, viewMat * projMat);
-            Vector2 labelLocation = new Vector2(labelPage.X / labelPage.Z, labelPage.Y / labelPage.Z);
+            Vector4 labelPage = Vector4.Transform(cameraPos, viewMat * projMat);
+            Vector2 labelLocation = new Vector2(labelPage.X / labelPage.W, -labelPage.Y / labelPage.W);
             labelLocation.X *= GraphicsDevice.Viewport.Width / 2;
             labelLocation.X += GraphicsDevice.Viewport.Width / 2;
             labelLocation.Y *= GraphicsDevice.Viewport.Height / 2;

@@ -371,9 +371,9 @@ namespace ShootingRange {
             }
 
             batch.Draw(whiteTex, new Rectangle(outsideRect.Left, outsideRect.Top, outsideRect.Width, thickness), edgeColor);
-            batch.Draw(whiteTex, new Rectangle(outsideRect.Left, outsideRect.Bottom - thickness + 1, outsideRect.Width, thickness), edgeColor);
+            batch.Draw(whiteTex, new Rectangle(outsideRect.Left, outsideRect.Bottom - thickness, outsideRect.Width, thickness), edgeColor);
             batch.Draw(whiteTex, new Rectangle(outsideRect.Left, outsideRect.Top, thickness, outsideRect.Height), edgeColor);
-            batch.Draw(whiteTex, new Rectangle(outsideRect.Right - thickness + 1, outsideRect.Top, thickness, outsideRect.Height + 1), edgeColor);
+            batch.Draw(whiteTex, new Rectangle(outsideRect.Right - thickness, outsideRect.Top, thickness, outsideRect.Height), edgeColor);
         }
     }
 }

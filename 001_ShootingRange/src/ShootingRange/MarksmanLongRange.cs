@@ -250,10 +250,11 @@ namespace ShootingRange
 			float _dBC = vAB.Length();
 
 			float _dmax = Math.Max(_dAB, Math.Max(_dAC, _dBC));
-			float _result = 0f;
+			float _result = _dmax;
 			double _p = (_dAB + _dAC + _dBC) / 2.0f;
 
-			if (_p > 0)
+			// an acute triangle needs its circumcircle; otherwise the longest side is the diameter
+			if (_p > 0 && _dAB * _dAB + _dAC * _dAC + _dBC * _dBC > 2 * _dmax * _dmax)
 			{
 				double _numerator = _dAB * _dAC * _dBC;
 				double _denominator = 2.0 * Math.Sqrt(_p * (_p - _dAB) * (_p - _dAC) * (_p - _dBC));
@@ -262,7 +263,7 @@ namespace ShootingRange
 					_result = (float)(_numerator / _denominator);
 				}
 			}
-			return Math.Min(_dmax, _result);
+			return _result;
 		}
 
 		protected override bool AllowDropTable()

@@ -134,6 +134,12 @@ namespace ShootingRange
             m_EnvMapRenderTarget = new RenderTargetCube(GraphicsDevice, size, false, SurfaceFormat.Color, DepthFormat.Depth24Stencil8, 4, RenderTargetUsage.PreserveContents);
         }
 
+        protected override void UnloadContent()
+        {
+            m_EnvMapRenderTarget.Dispose();
+            base.UnloadContent();
+        }
+
         public override void Update(BulletEngine.DualGameTime gameTime)
         {
             double elapsedTime = gameTime.TotalGameTime.TotalSeconds - m_LaunchTime.TotalSeconds;

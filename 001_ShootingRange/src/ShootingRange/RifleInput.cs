@@ -182,7 +182,7 @@ namespace ShootingRange
                         elapsedTime += m_FrameTimes[i];
                         m_TriggerVelocity[0] += m_TriggerPosition[i] - m_TriggerPosition[i + 1];
                         m_GripStickVelocity[0] += m_GripStickPosition[i] - m_GripStickPosition[i + 1];
-                        numFrames = i;
+                        numFrames = i + 1;
                     }
                     m_TriggerVelocity[0] /= elapsedTime;
                     m_GripStickVelocity[0] /= elapsedTime;
@@ -366,7 +366,7 @@ namespace ShootingRange
             float cgWobblePressed = m_AimStickAmplitude;
 
             //Normalized direction generator
-            var mjitterDirection = new Vector2(((randGen.Next() % 256) - 64) / 255.0f, ((randGen.Next() % 256) - 128) / 255.0f);
+            var mjitterDirection = new Vector2(((randGen.Next() % 256) - 128) / 255.0f, ((randGen.Next() % 256) - 128) / 255.0f);
             float mjitterMag = mjitterDirection.Length();
             if (mjitterMag != 0)
             {
@@ -442,7 +442,7 @@ namespace ShootingRange
             float reticleDeflectionMag = m_ReticleDeflection.Length();
             if (reticleDeflectionMag > maximumSensitivity)
             {
-                m_ReticleDeflection /= maximumSensitivity;
+                m_ReticleDeflection *= maximumSensitivity / reticleDeflectionMag;
             }
         }
 

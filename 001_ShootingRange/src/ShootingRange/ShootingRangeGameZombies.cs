@@ -146,6 +146,7 @@ namespace ShootingRange
 						{
 							m_GameOver = true;
 							SaveHighScore();
+							break;
 						}
 					}
 				}

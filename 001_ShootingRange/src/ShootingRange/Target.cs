@@ -162,6 +162,7 @@ namespace ShootingRange
                         effect.Projection = settings.ProjectionMatrixFar;
                         SceneManager.SetNearFarViewport(settings.GraphicsDevice, true);
                     }
+                    effect.Dispose();
                 }
             }
 
@@ -184,6 +185,8 @@ namespace ShootingRange
                     {
                         m_CachedTextToShowBelowTarget = TextToShowBelowTarget;
                         Vector2 size = GameShell.MeasureText(m_CachedTextToShowBelowTarget);
+                        if (m_TextRenderTarget != null)
+                            m_TextRenderTarget.Dispose();
                         m_TextRenderTarget = new RenderTarget2D(settings.GraphicsDevice, (int)size.X, (int)size.Y);
                         m_TextTexture = null;
 
@@ -341,11 +344,11 @@ namespace ShootingRange
             isX = false;
 
             // convert to local units
-            Vector3 localPos = impact.Position / m_LocalScale;
+            Vector3 localPos = (impact.Position - Position) / m_LocalScale;
 
             // Get the distance from the impact to the target center
             // (We're ignore the 3rd dimension, isn't everything 2D at 200m?)
-            float dist = (localPos - Position).Length();
+            float dist = localPos.Length();
 
             foreach (PointRing point in PointRings_200m)
             {
@@ -364,8 +367,8 @@ namespace ShootingRange
         public bool ScoreBulletImpactZombie(BulletImpact impact)
         {
             // convert to local units
-            Vector3 localPos = impact.Position / m_LocalScale;
-            Vector3 relativePos = Vector3.Transform(localPos - Position, Matrix.Invert(m_LocalRotation));
+            Vector3 localPos = impact.Position - Position;
+            Vector3 relativePos = Vector3.Transform(localPos, Matrix.Invert(m_LocalRotation)) / m_LocalScale;
             if (ZombieSweetSpot.Contains(relativePos) != ContainmentType.Disjoint)
                 return true;
             return false;
