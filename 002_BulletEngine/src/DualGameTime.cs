@@ -9,10 +9,10 @@ namespace BulletEngine
     {
         public DualGameTime()
         {
+            TotalRealTime = new TimeSpan(0);
+            ElapsedRealTime = new TimeSpan(0);
             TotalGameTime = new TimeSpan(0);
-            TotalGameTime = new TimeSpan(0);
-            TotalGameTime = new TimeSpan(0);
-            TotalGameTime = new TimeSpan(0);
+            ElapsedGameTime = new TimeSpan(0);
             IsRunningSlowly = false;
         }
 

@@ -98,7 +98,7 @@ namespace BulletEngine
 
         private bool LoadData<T>(StorageDevice device, string filename, ref T outVal)
         {
-            bool saveCompleted = false;
+            bool loadCompleted = false;
 
             try
             {
@@ -118,7 +118,7 @@ namespace BulletEngine
 
                         if (stream != null)
                         {
-                            saveCompleted = true;
+                            loadCompleted = true;
 
                             XmlSerializer serializer = new XmlSerializer(typeof(T));
                             try
@@ -127,7 +127,7 @@ namespace BulletEngine
                             }
                             catch (Exception)
                             {
-                                saveCompleted = false;
+                                loadCompleted = false;
                             }
 
                             stream.Close();
@@ -139,10 +139,10 @@ namespace BulletEngine
             }
             catch (Exception)
             {
-                saveCompleted = false;
+                loadCompleted = false;
             }
 
-            return saveCompleted;
+            return loadCompleted;
         }
 
         private bool SaveData<T>(StorageDevice device, string filename, T inVal)

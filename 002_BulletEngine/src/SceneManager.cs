@@ -55,16 +55,16 @@ namespace BulletEngine
 
         public static void SetNearFarViewport(GraphicsDevice device, bool far)
         {
-            float near = 0.0f;
-            float far2 = 1.0f;
+            float minDepth = 0.0f;
+            float maxDepth = 1.0f;
 
             if (far)
             {
-                near = .5f;
+                minDepth = .5f;
             }
             else
             {
-                far2 = .5f;
+                maxDepth = .5f;
             }
 
             device.Viewport = new Viewport()
@@ -73,8 +73,8 @@ namespace BulletEngine
                     Y = device.Viewport.Y,
                     Width = device.Viewport.Width,
                     Height = device.Viewport.Height,
-                    MinDepth = near,
-                    MaxDepth = far2,
+                    MinDepth = minDepth,
+                    MaxDepth = maxDepth,
                 };
         }
 

@@ -203,8 +203,8 @@ namespace BulletEngine
 
 
             // Distance reduces the sound level, everything closer than 1 meter counts as 1 meter
-            float distance = instance.IsAmbient ? 1.0f : (m_ListenerPosition - instance.PublicState.Position).Length();
-            distance = Math.Max(1.0f, distance);
+            float distance = instance.IsAmbient ? MinSoundDistance : (m_ListenerPosition - instance.PublicState.Position).Length();
+            distance = Math.Max(MinSoundDistance, distance);
             double dBDifference = Math.Max(0f, baseLevel - (instance.PublicState.dBPressureLevel - 20.0 * Math.Log10(distance)));
 
 
@@ -216,7 +216,7 @@ namespace BulletEngine
             // and intensity = volume ^ power = power ^ (x/10) therefore
             // volume = intensity ^ (1/power) = power ^ (dbDifference / 20.0 / 10.0)
             float volume = (float)Math.Pow(10.0, (-dBDifference + 20.0) / 20.0) / 10f;
-            volume = (float)Math.Sqrt((double)volume);    // Convert from intensity to amplitude
+            volume = (float)Math.Sqrt(volume);    // Convert from intensity to amplitude
 
             instance.Effect.Volume = MathHelper.Clamp(volume, 0, 1);
 
