@@ -122,10 +122,10 @@ namespace ShootingRange
           if (null != m_ActiveRifle.FiredProjectile)
           {
             // Show last round data
-            float actualRange = m_ActiveRifle.FiredProjectile.Velocity.Length();
-            float actualKEJoules = Units.ComputeKineticEnergyJoules(m_ActiveRifle.FiredProjectile.Properties.Mass / 1000.0f, actualRange);
+            float actualSpeed = m_ActiveRifle.FiredProjectile.Velocity.Length();
+            float actualKEJoules = Units.ComputeKineticEnergyJoules(m_ActiveRifle.FiredProjectile.Properties.Mass / 1000.0f, actualSpeed);
             string projInfo = String.Format("Last Bullet: {0:F1} m downrange, {1:F3} m drop, {2:F0} m/s, {3:F0} Joules",
-              Math.Abs(m_ActiveRifle.FiredProjectile.Position.Z - m_ActiveRifle.Position.Z), m_ActiveRifle.Position.Y - m_ActiveRifle.FiredProjectile.Position.Y, actualRange, actualKEJoules);
+              Math.Abs(m_ActiveRifle.FiredProjectile.Position.Z - m_ActiveRifle.Position.Z), m_ActiveRifle.Position.Y - m_ActiveRifle.FiredProjectile.Position.Y, actualSpeed, actualKEJoules);
             GameShell.DrawText(projInfo, bottomLeftCorner + new Vector2(5, -100), m_SpriteBatch);
           }
         }
@@ -145,14 +145,14 @@ namespace ShootingRange
             {
               Projectile.TrajectoryPoint tp = m_ActiveRifle.DropTable[i];
               float distMeters = (float)Math.Abs(tp.Position.Z - m_ActiveRifle.Position.Z);
-              float dropMils = m_ActiveRifle.Position.Y - tp.Position.Y;
-              float dropMilsRange = distMeters != 0.0f ? 1000.0f * dropMils / distMeters : Single.NegativeInfinity;
-              float windageMils = m_ActiveRifle.Position.X - tp.Position.X;
-              float windMilsRange = distMeters != 0.0f ? 1000.0f * windageMils / distMeters : Single.NegativeInfinity;
+              float dropMeters = m_ActiveRifle.Position.Y - tp.Position.Y;
+              float dropMils = distMeters != 0.0f ? 1000.0f * dropMeters / distMeters : Single.NegativeInfinity;
+              float windageMeters = m_ActiveRifle.Position.X - tp.Position.X;
+              float windageMils = distMeters != 0.0f ? 1000.0f * windageMeters / distMeters : Single.NegativeInfinity;
               float velocityMPS = tp.Velocity.Length();
-              float kd = Units.ComputeKineticEnergyJoules(m_ActiveRifle.Properties.Projectile.Mass / 1000.0f, velocityMPS);
+              float energyJoules = Units.ComputeKineticEnergyJoules(m_ActiveRifle.Properties.Projectile.Mass / 1000.0f, velocityMPS);
               string info = String.Format("{0,6:F1} m, {1,4:F1} mil ({2,6:F1} cm), {3,4:F1} mil ({4,6:F1} cm),  {5:F0} m/s,  {6:F0} J",
-                distMeters, dropMilsRange, dropMils * 100.0f, windMilsRange, windageMils * 100.0f, velocityMPS, kd);
+                distMeters, dropMils, dropMeters * 100.0f, windageMils, windageMeters * 100.0f, velocityMPS, energyJoules);
               ddInfo[i] = info;
               Color infoColor = supersonic && tp.Velocity.Length() < Projectile.GetSpeedOfSound(m_ActiveRifle.Altitude) ? Color.Red : Color.LightGreen;
               ddColors[i] = infoColor;
@@ -207,10 +207,10 @@ namespace ShootingRange
           // bullet cam view
           if (null != m_ActiveRifle.FiredProjectile)
           {
-            float actualRange = m_ActiveRifle.FiredProjectile.Velocity.Length();
-            float actualKEJoules = Units.ComputeKineticEnergyJoules(m_ActiveRifle.FiredProjectile.Properties.Mass / 1000.0f, actualRange);
+            float actualSpeed = m_ActiveRifle.FiredProjectile.Velocity.Length();
+            float actualKEJoules = Units.ComputeKineticEnergyJoules(m_ActiveRifle.FiredProjectile.Properties.Mass / 1000.0f, actualSpeed);
             string projInfo = String.Format("{2:F0} m/s \n{3:F0} Joules",
-              Math.Abs(m_ActiveRifle.FiredProjectile.Position.Z - m_ActiveRifle.Position.Z), m_ActiveRifle.Position.Y - m_ActiveRifle.FiredProjectile.Position.Y, actualRange, actualKEJoules);
+              Math.Abs(m_ActiveRifle.FiredProjectile.Position.Z - m_ActiveRifle.Position.Z), m_ActiveRifle.Position.Y - m_ActiveRifle.FiredProjectile.Position.Y, actualSpeed, actualKEJoules);
 
 
             Matrix viewMat = theGame.ActiveGame.ViewMatrix;
@@ -218,8 +218,8 @@ namespace ShootingRange
             Vector3 projPos = m_ActiveRifle.FiredProjectile.Position;
             Vector3 vNorm = Vector3.Normalize(m_ActiveRifle.FiredProjectile.Velocity);
             Vector3 cameraPos = projPos - vNorm * (m_ActiveRifle.FiredProjectile.Properties.Length);
-            Vector4 labelPage = Vector4.Transform(cameraPos, viewMat * projMat);
-            Vector2 labelLocation = new Vector2(labelPage.X / labelPage.W, -labelPage.Y / labelPage.W);
+            Vector4 labelClipPos = Vector4.Transform(cameraPos, viewMat * projMat);
+            Vector2 labelLocation = new Vector2(labelClipPos.X / labelClipPos.W, -labelClipPos.Y / labelClipPos.W);
             labelLocation.X *= GraphicsDevice.Viewport.Width / 2;
             labelLocation.X += GraphicsDevice.Viewport.Width / 2;
             labelLocation.Y *= GraphicsDevice.Viewport.Height / 2;
@@ -289,7 +289,7 @@ namespace ShootingRange
     {
       GameShell theGame = GameShell.GetTheGame();
       bool beginner = theGame.ActiveGame.GameDifficulty == ShootingRangeGame.EGameDifficulty.Beginner;
-      bool tips = theGame.ActiveGame.GameDifficulty == ShootingRangeGame.EGameDifficulty.Hard || theGame.ActiveGame.GameDifficulty == ShootingRangeGame.EGameDifficulty.Medium;
+      bool hideTips = theGame.ActiveGame.GameDifficulty == ShootingRangeGame.EGameDifficulty.Hard || theGame.ActiveGame.GameDifficulty == ShootingRangeGame.EGameDifficulty.Medium;
       if (!beginner)
       {
         // stick grip state
@@ -301,23 +301,23 @@ namespace ShootingRange
         textOrigin += new Vector2(buttonMsmt.X, 0);
         batch.Draw(m_StickGripTex, textOrigin, m_GripStickColor);
 
-        float xValue;
-        float yValue;
-        float throttleValue;
-        bool supportsThrottleValue;
-        Vector2 jitterPos;
-        Vector2 jitterAmt;
-        m_RifleInput.GetLatestData(out xValue, out yValue, out throttleValue, out supportsThrottleValue, out jitterPos, out jitterAmt);
+        float triggerPos;
+        float triggerVel;
+        float triggerAcc;
+        bool stickPressed;
+        Vector2 stickPos;
+        Vector2 stickVel;
+        m_RifleInput.GetLatestData(out triggerPos, out triggerVel, out triggerAcc, out stickPressed, out stickPos, out stickVel);
 
         string gripHandText = "";
         Color stickColor = Color.Red;
-        if (jitterPos.Length() < 0.15f)
+        if (stickPos.Length() < RifleInput.GripStickSweetSpotMin)
         {
           // too close to dead center
           stickColor = Color.Khaki;
           gripHandText += " too close to center";
         }
-        else if (jitterPos.Length() > 0.8f)
+        else if (stickPos.Length() > RifleInput.GripStickSweetSpotMax)
         {
           stickColor = Color.Khaki;
           gripHandText += " too close to edge";
@@ -328,7 +328,7 @@ namespace ShootingRange
           gripHandText += " positioned correctly";
         }
 
-        if (jitterAmt.Length() > 0.1f)
+        if (stickVel.Length() > 0.1f)
         {
           if (stickColor == Color.Green)
             stickColor = Color.Blue;
@@ -342,23 +342,23 @@ namespace ShootingRange
         gripHandText = stickHandText + " is:\n" + gripHandText;
         Vector2 handMsmt = GameShell.DrawJustifiedText(gripHandText, textJustify, GameShell.ETextJustify.LeftBottom, stickColor, batch);
 
-        if (!tips)
+        if (!hideTips)
         {
           string hintText = "Tip: Hold the " + stickHandText + " stable\n and pull the trigger slowly";
           Vector2 hintMsmt = GameShell.MeasureText(hintText);
-          Vector2 joltOrigin = textJustify + new Vector2(-10, -(handMsmt.Y+hintMsmt.Y+10));
-          GameShell.DrawJustifiedText(hintText, joltOrigin, GameShell.ETextJustify.LeftTop, Color.White, batch);
+          Vector2 hintOrigin = textJustify + new Vector2(-10, -(handMsmt.Y+hintMsmt.Y+10));
+          GameShell.DrawJustifiedText(hintText, hintOrigin, GameShell.ETextJustify.LeftTop, Color.White, batch);
         }
       }
     }
 
     private void DrawRifleSilhouette(GraphicsDevice device, SpriteBatch batch)
     {
-      Vector2 botRightCorner = new Vector2(device.Viewport.TitleSafeArea.Left, device.Viewport.TitleSafeArea.Bottom);
+      Vector2 botLeftCorner = new Vector2(device.Viewport.TitleSafeArea.Left, device.Viewport.TitleSafeArea.Bottom);
 
       if (null != m_RifleSilhouetteTex && null != m_ActiveRifle)
       {
-        Vector2 silhouetteImageLoc = botRightCorner + new Vector2(0, -m_RifleSilhouetteTex.Height);
+        Vector2 silhouetteImageLoc = botLeftCorner + new Vector2(0, -m_RifleSilhouetteTex.Height);
         batch.Draw(m_RifleSilhouetteTex, silhouetteImageLoc, Color.White);
         Vector2 silhouetteTextLoc = silhouetteImageLoc + new Vector2(20,20);
         GameShell.DrawJustifiedText(m_ActiveRifle.Properties.Name, silhouetteTextLoc, GameShell.ETextJustify.LeftBottom, Color.White, batch);
@@ -371,13 +371,13 @@ namespace ShootingRange
       float windSpeed = Math.Abs(m_WindVelocity.X);
       if (windSpeed > 0)
       {
-        Vector2 botRightCorner = new Vector2(device.Viewport.TitleSafeArea.Left, device.Viewport.TitleSafeArea.Bottom);
+        Vector2 botLeftCorner = new Vector2(device.Viewport.TitleSafeArea.Left, device.Viewport.TitleSafeArea.Bottom);
 
         float indicatorPadding = m_WindIndicatorTex.Height + 40;
         if (null != m_RifleSilhouetteTex)
           indicatorPadding += m_RifleSilhouetteTex.Height;
 
-        Vector2 windIndicatorLoc = botRightCorner + new Vector2(20, -indicatorPadding);
+        Vector2 windIndicatorLoc = botLeftCorner + new Vector2(20, -indicatorPadding);
         bool requiresFlip = m_WindVelocity.X < 0;
         SpriteEffects flipMode = requiresFlip ? SpriteEffects.FlipHorizontally : SpriteEffects.None;
         batch.Draw(m_WindIndicatorTex, windIndicatorLoc, null, Color.White, 0, Vector2.Zero, Vector2.One, flipMode, 0);

@@ -150,7 +150,7 @@ namespace ShootingRange
 
 		private int RandPosNeg(Random randGen)
 		{
-			int x = m_RandGen.Next() % 2;
+			int x = randGen.Next() % 2;
 			return (x * 2) - 1;
 		}
 
@@ -262,7 +262,6 @@ namespace ShootingRange
 		}
 		private static void OverrideGroundPlaneEffect(Effect effect, EffectPass effectPass, SceneObject.RenderSettings settings)
 		{
-			BasicEffect bEffect = (BasicEffect)effect;
 			settings.GraphicsDevice.BlendState = BlendState.Opaque;
 			settings.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
 			settings.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
@@ -352,17 +351,17 @@ namespace ShootingRange
 			if (m_ViewMode == EViewMode.Rifle && m_RifleInput != null)
 			{
 				float triggerPos;
-				float adjustmentX, adjustmentY;
-				bool triggerPressed;
+				float triggerVel, triggerAcc;
+				bool stickPressed;
 				Vector2 gripStickValue,
-						adjustmentButtons;
-				m_RifleInput.GetLatestData(out triggerPos, out adjustmentX, out adjustmentY,
-					out triggerPressed, out gripStickValue, out adjustmentButtons);
+						gripStickVelocity;
+				m_RifleInput.GetLatestData(out triggerPos, out triggerVel, out triggerAcc,
+					out stickPressed, out gripStickValue, out gripStickVelocity);
 
 				Color reticleColor = Color.DarkRed;
-				if (gripStickValue.Length() >= 0.15f && gripStickValue.Length() <= 0.80f)
+				if (gripStickValue.Length() >= RifleInput.GripStickSweetSpotMin && gripStickValue.Length() <= RifleInput.GripStickSweetSpotMax)
 				{
-					if (adjustmentButtons.Length() > 0.10f)
+					if (gripStickVelocity.Length() > 0.10f)
 						reticleColor = Color.Khaki;
 					else
 						reticleColor = Color.Green;
@@ -392,7 +391,7 @@ namespace ShootingRange
 		public override void Draw(DualGameTime gameTime, GraphicsDevice GraphicsDevice)
 		{
 			float aspectRatio = GraphicsDevice.Viewport.Width / (float)GraphicsDevice.Viewport.Height;
-			SceneManager.CreateProjectionMatrices((float)m_FOV, aspectRatio, 0.1f, 10000f, out m_ProjMatrixNear, out m_ProjMatrixFar);
+			SceneManager.CreateProjectionMatrices(m_FOV, aspectRatio, 0.1f, 10000f, out m_ProjMatrixNear, out m_ProjMatrixFar);
 
 			Vector3 cameraPos;
 
@@ -503,15 +502,15 @@ namespace ShootingRange
 
 			bool bShowDropTable = AllowDropTable() && padState.Buttons.Y == ButtonState.Pressed;
 			bool bShowRangeEstimator = AllowDropTable() && padState.Buttons.B == ButtonState.Pressed;
-			float RangeEstimatorReticleSizeRadians = (m_HUD != null) ? m_HUD.RangeEstimatorReticleSizeRadians * 1000 : 1.0f;
+			float rangeEstimatorReticleSizeMils = (m_HUD != null) ? m_HUD.RangeEstimatorReticleSizeRadians * 1000 : 1.0f;
 			if (bShowRangeEstimator)
 			{
-				float change = RangeEstimatorReticleSizeRadians < 2.0f ? 0.05f : 0.1f;
+				float change = rangeEstimatorReticleSizeMils < 2.0f ? 0.05f : 0.1f;
 				if ((m_RifleInput.ButtonPresses & Buttons.DPadUp) == Buttons.DPadUp)
-					RangeEstimatorReticleSizeRadians += change;
+					rangeEstimatorReticleSizeMils += change;
 				if ((m_RifleInput.ButtonPresses & Buttons.DPadDown) == Buttons.DPadDown)
-					RangeEstimatorReticleSizeRadians -= change;
-				RangeEstimatorReticleSizeRadians = MathHelper.Clamp(RangeEstimatorReticleSizeRadians, 0.1f, 10.0f);
+					rangeEstimatorReticleSizeMils -= change;
+				rangeEstimatorReticleSizeMils = MathHelper.Clamp(rangeEstimatorReticleSizeMils, 0.1f, 10.0f);
 			}
 			else if (AllowZeroAdjustment())
 			{
@@ -538,7 +537,7 @@ namespace ShootingRange
 				m_HUD.SetFOV(m_FOV);
 				m_HUD.SetWindVelocity(this.m_WindVelocity);
 				m_HUD.ShowDropTable(bShowDropTable);
-				m_HUD.ShowRangeEstimator(bShowRangeEstimator, RangeEstimatorReticleSizeRadians / 1000.0f);
+				m_HUD.ShowRangeEstimator(bShowRangeEstimator, rangeEstimatorReticleSizeMils / 1000.0f);
 				m_HUD.SetMagazine(m_Rifle.Properties.MagazineCapacity, m_Rifle.MagazineCount, m_Rifle.IsLoaded);
 			}
 
@@ -625,10 +624,10 @@ namespace ShootingRange
 								(m_Rifle.FiredProjectile.Position.Y > -0.5f && m_Rifle.FiredProjectile.Position.Y < 0.5f) &&
 								(m_Rifle.FiredProjectile.Position.X > -0.5f && m_Rifle.FiredProjectile.Position.X < 0.5f);
 							float futurePosZ = m_Rifle.FiredProjectile.Position.Z + m_Rifle.FiredProjectile.Properties.Length;
-							float bulletOnTop = (float)Math.Abs(futurePosZ - m_Target.Position.Z);
+							float bulletTargetDist = (float)Math.Abs(futurePosZ - m_Target.Position.Z);
 							if (m_EnableBulletCamSuperSloMo)
-								if (bInLineWithTarget && bulletOnTop < (1.0) && !m_SkipBulletCam)
-									targetOffsetX = 2.0f * (1 - bulletOnTop);
+								if (bInLineWithTarget && bulletTargetDist < (1.0) && !m_SkipBulletCam)
+									targetOffsetX = 2.0f * (1 - bulletTargetDist);
 						}
 
 						Vector3 cameraVec = m_Rifle.FiredProjectile.Velocity;
@@ -671,18 +670,18 @@ namespace ShootingRange
 		{
 			if (m_ViewMode == EViewMode.Free || m_ViewMode == EViewMode.Rifle)
 			{
-				string adjustString = string.Format("{0:F1} mil {1}", m_AdjustmentVector.Y * 1000.0f,
+				string elevationString = string.Format("{0:F1} mil {1}", m_AdjustmentVector.Y * 1000.0f,
 						m_AdjustmentVector.Y >= 0.0f ? "up" : "down");
 				string windageString = string.Format("{0:F1} mil {1}", m_AdjustmentVector.X * 1000.0f,
 						m_AdjustmentVector.X >= 0.0f ? "right" : "left");
 
 				Vector2 locStart = new Vector2(device.Viewport.TitleSafeArea.Right, device.Viewport.TitleSafeArea.Bottom);
-				Vector2 dimTex = locStart - new Vector2(m_ScopeTex.Width + 150.0f, m_ScopeTex.Height + 40.0f);
-				Vector2 elevationTextPos = dimTex + new Vector2(m_ScopeTex.Width / 2, -1.0f);
-				Vector2 windageTextPos = dimTex + new Vector2(m_ScopeTex.Width + 2.0f, m_ScopeTex.Height / 2); 
-				spriteBatchBegun.Draw(m_ScopeTex, dimTex, Color.White);
+				Vector2 scopeTexPos = locStart - new Vector2(m_ScopeTex.Width + 150.0f, m_ScopeTex.Height + 40.0f);
+				Vector2 elevationTextPos = scopeTexPos + new Vector2(m_ScopeTex.Width / 2, -1.0f);
+				Vector2 windageTextPos = scopeTexPos + new Vector2(m_ScopeTex.Width + 2.0f, m_ScopeTex.Height / 2); 
+				spriteBatchBegun.Draw(m_ScopeTex, scopeTexPos, Color.White);
 
-				GameShell.DrawJustifiedText(adjustString, elevationTextPos, GameShell.ETextJustify.CenterBottom, Color.White, spriteBatchBegun);
+				GameShell.DrawJustifiedText(elevationString, elevationTextPos, GameShell.ETextJustify.CenterBottom, Color.White, spriteBatchBegun);
 				GameShell.DrawJustifiedText(windageString, windageTextPos, GameShell.ETextJustify.LeftMid, Color.White, spriteBatchBegun);
 			}
 		}
