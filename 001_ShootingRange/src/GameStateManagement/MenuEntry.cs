@@ -118,7 +118,6 @@ namespace GameStateManagement
                                  bool isSelected, DualGameTime gameTime)
         {
             // Draw the selected entry in yellow, otherwise white.
-            Color normalColour = new Color(192, 192, 192, 255);
             // Locked entries show Brown when selected and Gray otherwise; unlocked entries show
             // Yellow or White.
             Color lockedColour = (isSelected) ? Color.Brown : Color.Gray;
@@ -127,8 +126,6 @@ namespace GameStateManagement
             // The chosen colour is then multiplied by TransitionAlpha/255, so a value of 128 draws
             // it at about half strength.
             Color color = (Locked) ? lockedColour : highlightColour;
-
-            double time = gameTime.TotalGameTime.TotalSeconds;
 
             float pulsate = 0;
 

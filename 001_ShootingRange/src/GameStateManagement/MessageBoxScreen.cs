@@ -152,9 +152,9 @@ namespace GameStateManagement
             if (bShowUsage)
             {
                 var pos = mesgPosition + new Vector2(0.0f, textSize.Y);
-                var x = ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.A, pos, ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
-                ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.B, pos + new Vector2(0.0f, x.Y), ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
-                spriteBatch.DrawString(fontBlack, " OK\n Cancel", pos + new Vector2(x.X, 0.0f), color);
+                var buttonSize = ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.A, pos, ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
+                ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.B, pos + new Vector2(0.0f, buttonSize.Y), ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
+                spriteBatch.DrawString(fontBlack, " OK\n Cancel", pos + new Vector2(buttonSize.X, 0.0f), color);
             }
             spriteBatch.End();
         }

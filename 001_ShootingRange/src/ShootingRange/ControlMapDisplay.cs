@@ -79,13 +79,13 @@ namespace ShootingRange
                                     
             // Tint for the controller images themselves; the lines and text get their own
             // alpha-scaled colours in DrawTextAndLine.
-            Color tempColor = Color.White * (this.Alpha / 255.0f);
+            Color imageColor = Color.White * (this.Alpha / 255.0f);
             if (displayTopImage)
             {
                 // Drawn at the texture's native pixel size, so the hard-coded button points below
                 // only line up with artwork of exactly the expected size.
                 Rectangle controllerTopImageRect = new Rectangle((int)offset.X, (int)offset.Y, m_ControllerTopImage.Width, m_ControllerTopImage.Height);
-                spriteBatch.Draw(m_ControllerTopImage, controllerTopImageRect, tempColor);
+                spriteBatch.Draw(m_ControllerTopImage, controllerTopImageRect, imageColor);
                 int imageTop_Width = m_ControllerTopImage.Width;
 
                 if (!string.IsNullOrEmpty(LeftTrigger))
@@ -127,7 +127,7 @@ namespace ShootingRange
             Vector2 controllerFront_Offset = offset +
                 (displayTopImage ? new Vector2(0, 10 + m_ControllerTopImage.Height) : Vector2.Zero);
             Rectangle controllerFrontImageRect = new Rectangle((int)controllerFront_Offset.X, (int)controllerFront_Offset.Y, m_ControllerFrontImage.Width, m_ControllerFrontImage.Height);
-            spriteBatch.Draw(m_ControllerFrontImage, controllerFrontImageRect, tempColor);
+            spriteBatch.Draw(m_ControllerFrontImage, controllerFrontImageRect, imageColor);
             int imageWidth = m_ControllerFrontImage.Width;
 
             // From here on, every position is relative to the front image's corner rather than the
@@ -210,12 +210,12 @@ namespace ShootingRange
         /// </summary>
         private void DrawTextAndLine(Vector2 textPos, Vector2 buttonPos, string text, bool textOnLeft, GraphicsDevice device, SpriteBatch spriteBatch)
         {
-            Color tempColor = this.LineColor * (this.Alpha / 255.0f);
-            GameShell.DrawLine(textPos, buttonPos, 2, tempColor, device, spriteBatch);
+            Color color = this.LineColor * (this.Alpha / 255.0f);
+            GameShell.DrawLine(textPos, buttonPos, 2, color, device, spriteBatch);
 
-            tempColor = this.TextColor * (this.Alpha / 255.0f);
+            color = this.TextColor * (this.Alpha / 255.0f);
 
-            GameShell.DrawJustifiedText(text, textPos, textOnLeft ? GameShell.ETextJustify.LeftMid : GameShell.ETextJustify.RightMid, tempColor, spriteBatch);
+            GameShell.DrawJustifiedText(text, textPos, textOnLeft ? GameShell.ETextJustify.LeftMid : GameShell.ETextJustify.RightMid, color, spriteBatch);
         }
     }
 }

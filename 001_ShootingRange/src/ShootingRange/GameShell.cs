@@ -120,7 +120,7 @@ namespace ShootingRange {
         protected override void LoadContent() {
             m_spriteBatch = new SpriteBatch(GraphicsDevice);
             s_Font = Content.Load<SpriteFont>("SpriteFont1");
-            s_ButtonFont = new ButtonText(Content, "XboxControllerSpriteFontHalfSize");
+            s_ButtonFont = new ButtonText(Content, ButtonText.ButtonFontAssetName);
 
             // Setup some "non-texture" textures we are going to use
             // for drawing various fading stuff.
@@ -357,7 +357,7 @@ namespace ShootingRange {
         public static void DrawLine(Vector2 start, Vector2 end, int thickness, Color lineColor, GraphicsDevice device, SpriteBatch spriteBatch) {
             Vector2 edge = end - start;
             float mag = Vector2.Distance(start, end);
-            float angle = (float)Math.Atan2((double)edge.Y, (double)edge.X);
+            float angle = (float)Math.Atan2(edge.Y, edge.X);
 
             spriteBatch.Draw(GetTheGame().whiteTex, start, new Rectangle(0, 0, 1, 1), lineColor, angle, Vector2.Zero, new Vector2(mag, thickness), SpriteEffects.None, 0);
         }

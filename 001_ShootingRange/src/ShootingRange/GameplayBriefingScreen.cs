@@ -19,7 +19,7 @@ namespace ShootingRange
 
         public override void HandleInput(GameStateManagement.InputState input)
         {
-            Microsoft.Xna.Framework.PlayerIndex playerIndex = new Microsoft.Xna.Framework.PlayerIndex();
+            PlayerIndex playerIndex;
 
             if (input.IsMenuSelect(ControllingPlayer, out playerIndex))
             {
@@ -32,8 +32,8 @@ namespace ShootingRange
         {
             ScreenManager.SpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 
-            Color rectBorder = Color.LightBlue;
-            Color rectFill = Color.Black;
+            Color fillColor = Color.LightBlue;
+            Color inkColor = Color.Black;
             int wMargin = 4;
             int hMargin = 2 * (int)GameShell.MeasureText("OK").Y;
 
@@ -44,14 +44,14 @@ namespace ShootingRange
 
             Rectangle backDrop = new Rectangle((int)(textCorner.X - wMargin), (int)(textCorner.Y - wMargin), (int)(m_TextSize.X + 2 * wMargin), (int)(m_TextSize.Y + 2 * wMargin + hMargin));
 
-            GameShell.DrawRect(backDrop, 2, rectFill, rectBorder, ScreenManager.SpriteBatch);
+            GameShell.DrawRect(backDrop, 2, inkColor, fillColor, ScreenManager.SpriteBatch);
 
-            GameShell.DrawJustifiedText(m_BriefingText, textCorner, GameShell.ETextJustify.LeftTop, rectFill, ScreenManager.SpriteBatch);
+            GameShell.DrawJustifiedText(m_BriefingText, textCorner, GameShell.ETextJustify.LeftTop, inkColor, ScreenManager.SpriteBatch);
 
             Vector2 okLab = new Vector2((backDrop.Left+backDrop.Right)/2, backDrop.Bottom-10);
 
             GameShell.DrawButtonText(ButtonText.Buttons.A, okLab,GameShell.ETextJustify.RightBottom,Microsoft.Xna.Framework.Color.White, ScreenManager.SpriteBatch);
-            GameShell.DrawJustifiedText(" OK", okLab, GameShell.ETextJustify.LeftBottom, rectFill, ScreenManager.SpriteBatch);
+            GameShell.DrawJustifiedText(" OK", okLab, GameShell.ETextJustify.LeftBottom, inkColor, ScreenManager.SpriteBatch);
 
             ScreenManager.SpriteBatch.End();
 

@@ -391,9 +391,9 @@ namespace ShootingRange
             ScreenManager.AddScreen(theListScreen, e.PlayerIndex);
         }
 
-        string AltitudeDescription(ref int altidude)
+        string AltitudeDescription(ref int altitude)
         {
-            return altidude.ToString();
+            return altitude.ToString();
         }
 
         bool AltitudeLocked(ref int altitude)

@@ -34,13 +34,6 @@ namespace ShootingRange
         protected override void DrawGameHUD(SpriteBatch spriteBatch, GraphicsDevice graphicsDevice)
         {
             base.DrawGameHUD(spriteBatch, graphicsDevice);
-
-            Viewport viewport = graphicsDevice.Viewport;
-            Rectangle titleSafe = viewport.TitleSafeArea;
-            Point titleSafeTopMiddle = new Point(
-                titleSafe.Left +
-                (graphicsDevice.Viewport.TitleSafeArea.Width / 2),
-                graphicsDevice.Viewport.TitleSafeArea.Top);
         }
 
         /// <summary>

@@ -129,8 +129,8 @@ namespace ShootingRange
             base.DrawGameHUD(spriteBatch, graphicsDevice);
 
             // Find HUD position and coordinates
-            var safe = graphicsDevice.Viewport;
-            var titleSafe = safe.TitleSafeArea;
+            var viewport = graphicsDevice.Viewport;
+            var titleSafe = viewport.TitleSafeArea;
             var hudPosition = new Point(titleSafe.Left + graphicsDevice.Viewport.TitleSafeArea.Width / 2,
                                             graphicsDevice.Viewport.TitleSafeArea.Top);
 
