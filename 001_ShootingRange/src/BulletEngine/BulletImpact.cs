@@ -56,7 +56,7 @@ namespace BulletEngine
             this.m_LocalRotation = Matrix.Identity;
             // A z scale of 0.0001 squashes the model into a disk of the bullet's diameter.
             this.m_LocalScale = new Vector3(this.m_Diameter, this.m_Diameter, 0.0001f);
-            this.m_Position.Z += 0.003f;                          //对子弹弹孔位置进行修正
+            this.m_Position.Z += 0.003f;                          // nudge the bullet hole off the target's face
 
             this.Visible = false;
             this.m_BoundingSphere.Radius = 0.1f;
@@ -101,7 +101,7 @@ namespace BulletEngine
 
             base.Initialize();
 
-            //创建爆炸粒子系统
+            // emit the impact's burst of particles
             for (int i = 0; i < numImpactParticles; i++)
             {
                 // Every particle starts at m_Position, which already includes the constructor's z

@@ -221,20 +221,20 @@ namespace ShootingRange
 		{
 			base.DrawGameHUD(spriteBatch, graphicsDevice);
 
-			Point adjust = new Point((graphicsDevice.Viewport.TitleSafeArea.Left + graphicsDevice.Viewport.TitleSafeArea.Width / 2), graphicsDevice.Viewport.TitleSafeArea.Top);
+			Point topCenter = new Point((graphicsDevice.Viewport.TitleSafeArea.Left + graphicsDevice.Viewport.TitleSafeArea.Width / 2), graphicsDevice.Viewport.TitleSafeArea.Top);
 			spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
 			if (ViewMode != EViewMode.BulletCam)
 			{
 				string s = string.Format("Zero this rifle for {0:F0} m. Fire 3-shot groups aimed at the center. Use D-Pad to adjust aim.", m_TargetDist);
-				GameShell.DrawJustifiedText(s, adjust, GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
+				GameShell.DrawJustifiedText(s, topCenter, GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
 				s = string.Format("{0}/{1} shots placed", m_GroupCount, 3);
-				GameShell.DrawJustifiedText(s, new Point(adjust.X, adjust.Y + 30), GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
+				GameShell.DrawJustifiedText(s, new Point(topCenter.X, topCenter.Y + 30), GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
 				if (m_GroupSize < float.PositiveInfinity)
 				{
 					s = string.Format("Group size: {0:F0} cm ({1:F2} mil, need <= {2:F2} mil)", 100 * m_GroupSize, 1000 * m_GroupSize / m_TargetDist, 1000 * m_AngleNeeded);
-					GameShell.DrawJustifiedText(s, new Point(adjust.X, adjust.Y + 50), GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
+					GameShell.DrawJustifiedText(s, new Point(topCenter.X, topCenter.Y + 50), GameShell.ETextJustify.CenterTop, Color.White, spriteBatch);
 					s = string.Format((m_IsZeroed ? "Zeroed" : "Deviation") + ": {0:F0} cm {1}, {2:F0} cm {3}", Math.Abs(100 * m_GroupCentroid.X), m_GroupCentroid.X >= 0 ? "right" : "left", Math.Abs(100 * m_GroupCentroid.Y), m_GroupCentroid.Y >= 0 ? "up" : "down");
-					GameShell.DrawJustifiedText(s, new Point(adjust.X, adjust.Y + 70), GameShell.ETextJustify.CenterTop, m_IsZeroed ? Color.LightGreen : Color.White, spriteBatch);
+					GameShell.DrawJustifiedText(s, new Point(topCenter.X, topCenter.Y + 70), GameShell.ETextJustify.CenterTop, m_IsZeroed ? Color.LightGreen : Color.White, spriteBatch);
 				}
 			}
 			spriteBatch.End();
@@ -245,9 +245,9 @@ namespace ShootingRange
 			Vector2 vAB = vA - vB;
 			Vector2 vAC = vA - vC;
 			Vector2 vBC = vB - vC;
-			float _dAB = vBC.Length();
+			float _dAB = vAB.Length();
 			float _dAC = vAC.Length();
-			float _dBC = vAB.Length();
+			float _dBC = vBC.Length();
 
 			float _dmax = Math.Max(_dAB, Math.Max(_dAC, _dBC));
 			float _result = _dmax;

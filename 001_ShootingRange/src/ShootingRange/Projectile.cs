@@ -117,7 +117,7 @@ namespace ShootingRange
                 {
                     dme.DiffuseTexture = GameShell.GetTheGame().whiteTex;
                 }
-                m_EnvMapEffectParam = ((Effect)dme).Parameters["EnvMapTexture"];
+                m_EnvMapEffectParam = dme.Parameters["EnvMapTexture"];
 
                 ShootingRangeGame theGame = GameShell.GetTheGame().ActiveGame;
                 if (theGame != null && theGame.Skybox != null && theGame.Skybox.Texture != null)
@@ -229,9 +229,7 @@ namespace ShootingRange
 
                 m_SceneManager.DrawCubemapScene(m_EnvMapRenderTarget, newPosition, 0.001f, settings.GraphicsDevice);
 
-                TextureCube dt = m_EnvMapRenderTarget;
-
-                m_EnvMapEffectParam.SetValue(dt);
+                m_EnvMapEffectParam.SetValue(m_EnvMapRenderTarget);
                 bAlreadyDrawing = false;
             }
 
@@ -284,14 +282,14 @@ namespace ShootingRange
             Vector3 unVelocity = v / -speed;
             Vector3 accelerationDrag = unVelocity * GetDragDeceleration(speed, m_Altitude);
 
-            Vector3 accelerationNetwork = accelerationGravity + accelerationDrag;
+            Vector3 accelerationNet = accelerationGravity + accelerationDrag;
 
             float timeDeltaSeconds = (float)timeDelta.TotalSeconds;
 
-            returnValue.Position = 0.5f * accelerationNetwork * timeDeltaSeconds * timeDeltaSeconds
+            returnValue.Position = 0.5f * accelerationNet * timeDeltaSeconds * timeDeltaSeconds
                                  + previousPoint.Velocity * (timeDeltaSeconds)
                                  + previousPoint.Position;
-            returnValue.Velocity = accelerationNetwork * (timeDeltaSeconds)
+            returnValue.Velocity = accelerationNet * (timeDeltaSeconds)
                                  + previousPoint.Velocity;
 
             returnValue.SpinRotations = previousPoint.SpinRotations + m_SpinRateRPS * timeDeltaSeconds;
@@ -637,8 +635,8 @@ namespace ShootingRange
 
             double currentTemperature = GetAirTemperatureAtAltitude(altitudeMeters);
 
-            double exponant = gravityAccel * airMolarMass / (temperatureLapseRate * idealGasConstantJoulesPerMolPerKelvin);
-            double pressure = pressureSeaLevel * Math.Pow(1 - temperatureLapseRate * altitudeMeters / temperatureSeaLevel, exponant);
+            double exponent = gravityAccel * airMolarMass / (temperatureLapseRate * idealGasConstantJoulesPerMolPerKelvin);
+            double pressure = pressureSeaLevel * Math.Pow(1 - temperatureLapseRate * altitudeMeters / temperatureSeaLevel, exponent);
 
             double density = pressure * airMolarMass / (idealGasConstantJoulesPerMolPerKelvin * currentTemperature);
 

@@ -196,9 +196,9 @@ namespace ShootingRange
 
                     foreach (var rects in allRects)
                     {
-                        foreach (var x in rects)
+                        foreach (var rect in rects)
                         {
-                            m_SpriteBatch.Draw(((GameShell)Game).whiteTex, x, m_Color);
+                            m_SpriteBatch.Draw(((GameShell)Game).whiteTex, rect, m_Color);
                         }
                     }
                 }

@@ -347,7 +347,7 @@ namespace ShootingRange
             m_RifleFiredTime = gameTime;
         }
         #endregion
-        protected Vector2 cube2(Vector2 input)
+        protected Vector2 Cube(Vector2 input)
         {
             return input * input * input;
         }
@@ -410,7 +410,7 @@ namespace ShootingRange
             }
 
             var composeBreathe = new Vector2(0, m_BreathingAmplitude);
-            var HeartBeat = new Vector2(0, m_HeartBeatAmplitude);
+            var heartBeat = new Vector2(0, m_HeartBeatAmplitude);
             if (stickPressed == ButtonState.Pressed)
             {
                 // Stick Breathing
@@ -424,7 +424,7 @@ namespace ShootingRange
             // combine above calculated data and compute deflection
             m_ReticleDeflection = Vector2.Zero;
             m_ReticleDeflection += composeBreathe * (float)Math.Sin(m_BreathingTime * m_BreathingRate);
-            m_ReticleDeflection += HeartBeat * (float)Math.Sin(m_BreathingTime * m_HeartBeatRate);
+            m_ReticleDeflection += heartBeat * (float)Math.Sin(m_BreathingTime * m_HeartBeatRate);
             m_ReticleDeflection += randomDirection * (cMicroJitterAmp * m_GripStickVelocity[0]) * (cMicroJitterFreq * m_TriggerPosition[0]);
             m_ReticleDeflection += mjitterDirection * (coWobbleFreq * MathHelper.Max(0, m_TriggerVelocity[0] - TriggerVelocityThreshold));
             m_ReticleDeflection += mjitterDirection * (cgWobbleFreq * MathHelper.Max(0, m_TriggerAcceleration[0] - TriggerAccelThreshold));
@@ -437,7 +437,7 @@ namespace ShootingRange
             if (InvertY)
                 aimStick.Y *= -1;
 
-            m_ReticleDeflection += cube2(aimStick) * cgWobblePressed;
+            m_ReticleDeflection += Cube(aimStick) * cgWobblePressed;
 
             float reticleDeflectionMag = m_ReticleDeflection.Length();
             if (reticleDeflectionMag > maximumSensitivity)
@@ -448,11 +448,11 @@ namespace ShootingRange
 
         public void GetLatestData(out float triggerPos, out float triggerVel, out float triggerAcc, out bool stickPressed, out Vector2 stickPos, out Vector2 stickVel)
         {
-            ButtonState s = (m_Handedness == EHandedness.RightHanded) ? m_PreviousState.Buttons.RightStick : m_PreviousState.Buttons.LeftStick;
+            ButtonState stickButton = (m_Handedness == EHandedness.RightHanded) ? m_PreviousState.Buttons.RightStick : m_PreviousState.Buttons.LeftStick;
             triggerPos = m_TriggerPosition[0];
             triggerVel = m_TriggerVelocity[0];
             triggerAcc = m_TriggerAcceleration[0];
-            stickPressed = s == ButtonState.Pressed;
+            stickPressed = stickButton == ButtonState.Pressed;
             stickPos = m_GripStickPosition[0];
             stickVel = m_GripStickVelocity[0];
         }

@@ -267,7 +267,7 @@ namespace ShootingRange
 			}
 
 			// Each wave gets tougher
-			m_ZombieSpeed += 0.5f * m_ZombieSpeed * (float)m_WaveNumber;
+			m_ZombieSpeed += 0.5f * m_ZombieSpeed * m_WaveNumber;
 			m_ZombieSpeed = MathHelper.Min(m_ZombieSpeed, c_MaxZombieMovementSpeed);
 
 			// Limit the aim field of view to the zombies' starting spread

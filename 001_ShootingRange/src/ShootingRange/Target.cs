@@ -89,8 +89,8 @@ namespace ShootingRange
                     Effect effect = m_Model.Meshes[0].Effects[0];
                     if (effect is DrawModelEffect)
                     {
-                        DrawModelEffect bfEffect = (DrawModelEffect)effect;
-                        bfEffect.DiffuseTexture = tex;
+                        DrawModelEffect modelEffect = (DrawModelEffect)effect;
+                        modelEffect.DiffuseTexture = tex;
                     }
                 }
                 if (m_Model.Meshes[0].Effects.Count > 1)
@@ -98,8 +98,8 @@ namespace ShootingRange
                     Effect effect = m_Model.Meshes[0].Effects[1];
                     if (effect is DrawModelEffect)
                     {
-                        DrawModelEffect bfEffect = (DrawModelEffect)effect;
-                        bfEffect.DiffuseTexture = GameShell.GetTheGame().whiteTex;
+                        DrawModelEffect modelEffect = (DrawModelEffect)effect;
+                        modelEffect.DiffuseTexture = GameShell.GetTheGame().whiteTex;
                     }
                 }
             }
@@ -218,15 +218,15 @@ namespace ShootingRange
 
         private bool SetupTextEffect(Effect effect, SceneObject.RenderSettings settings, SceneObject.ETechnique technique, int passNum)
         {
-            BasicEffect bfEffect = (BasicEffect)effect;
+            BasicEffect basicEffect = (BasicEffect)effect;
             SceneManager.SetNearFarViewport(settings.GraphicsDevice, passNum == 1);
-            bfEffect.TextureEnabled = true;
-            bfEffect.Texture = m_TextTexture;
-            bfEffect.PreferPerPixelLighting = true;
-            bfEffect.World = Matrix.Identity;
-            bfEffect.Projection = passNum == 0 ? settings.ProjectionMatrixNear : settings.ProjectionMatrixFar;
-            bfEffect.View = settings.ViewMatrix;
-            bfEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
+            basicEffect.TextureEnabled = true;
+            basicEffect.Texture = m_TextTexture;
+            basicEffect.PreferPerPixelLighting = true;
+            basicEffect.World = Matrix.Identity;
+            basicEffect.Projection = passNum == 0 ? settings.ProjectionMatrixNear : settings.ProjectionMatrixFar;
+            basicEffect.View = settings.ViewMatrix;
+            basicEffect.DiffuseColor = new Vector3(1.0f, 1.0f, 1.0f);
             return true;
         }
         private static void OverrideTextEffect(Effect effect, EffectPass effectPass, SceneObject.RenderSettings settings)
@@ -280,11 +280,11 @@ namespace ShootingRange
                 IsX = false;
             }
 
-            public PointRing(int score, float radius, bool x)
+            public PointRing(int score, float radius, bool isX)
             {
                 Score = score;
                 OuterRadius = radius;
-                IsX = x;
+                IsX = isX;
             }
 
             public bool IsX;

@@ -24,38 +24,36 @@ namespace ShootingRange
         public static float ConvertMOAToRad(float moa)
         {
             float degs = moa / 60.0f;
-            float rads = MathHelper.ToRadians(degs);
-            return rads;
+            return MathHelper.ToRadians(degs);
         }
         public static float ConvertRadToMOA(float rad)
         {
             float degs = MathHelper.ToDegrees(rad);
-            float moa = degs * 60.0f;
-            return moa; 
+            return degs * 60.0f;
 
         }
         public static float ConvertMpsToFps(float metersPerSecond)
         {
             // For example, 800 m/s × 3.2808399 ≈ 2624.7 fps.
-            return (float)((double)metersPerSecond * 3.2808399);
+            return (float)(metersPerSecond * 3.2808399);
         }
 
         public static float ConvertFpsToMps(float feetPerSecond)
         {
-            return (float)((double)feetPerSecond / 3.2808399);
+            return (float)(feetPerSecond / 3.2808399);
         }
         
         public static float ConvertGrainsToGrams(float grains)
         {
-            return (float)((double)grains * 0.06479891);
+            return (float)(grains * 0.06479891);
         }
 
         public static float ConvertGramsToGrains(float grams)
         {
-            return (float)((double)grams / 0.06479891);
+            return (float)(grams / 0.06479891);
         }
         
-        //假如质量（千克）运动速率以米/秒（m/s），那么能量由以下公式得出
+        // With the mass in kilograms and the speed in metres per second, the energy is in joules.
         public static float ComputeKineticEnergyJoules(
             float massKilograms,
             float speedMetersPerSecond)
