@@ -363,7 +363,7 @@ namespace ShootingRange
             float cMicroJitterFreq = 0.1f;
             float coWobbleFreq = 0.35f;
             float cgWobbleFreq = 0.25f;
-            float cgWobblePressed = m_AimStickAmplitude;
+            float aimStickSensitivity = m_AimStickAmplitude;
 
             //Normalized direction generator
             var mjitterDirection = new Vector2(((randGen.Next() % 256) - 128) / 255.0f, ((randGen.Next() % 256) - 128) / 255.0f);
@@ -418,7 +418,7 @@ namespace ShootingRange
             }
             else
             {
-                cgWobblePressed *= 5;
+                aimStickSensitivity *= 5;
             }
 
             // combine above calculated data and compute deflection
@@ -437,7 +437,7 @@ namespace ShootingRange
             if (InvertY)
                 aimStick.Y *= -1;
 
-            m_ReticleDeflection += Cube(aimStick) * cgWobblePressed;
+            m_ReticleDeflection += Cube(aimStick) * aimStickSensitivity;
 
             float reticleDeflectionMag = m_ReticleDeflection.Length();
             if (reticleDeflectionMag > maximumSensitivity)

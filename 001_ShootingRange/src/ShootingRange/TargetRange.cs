@@ -52,8 +52,8 @@ namespace ShootingRange
       {
         if (t.Visible && t.LineIntersect(startPt, endPt, out tempHitPoint))
         {
-          Vector3 s = tempHitPoint - startPt;
-          if (s.LengthSquared() < (hitPoint - startPt).LengthSquared())
+          Vector3 hitOffset = tempHitPoint - startPt;
+          if (hitOffset.LengthSquared() < (hitPoint - startPt).LengthSquared())
           {
             hitPoint = tempHitPoint;
             hitTarget = t;
