@@ -117,7 +117,7 @@ namespace GameStateManagement
         public override void Draw(DualGameTime gameTime)
         {
             SpriteBatch spriteBatch = ScreenManager.SpriteBatch;
-            SpriteFont fontBlack = ScreenManager.Font;
+            SpriteFont font = ScreenManager.Font;
 
             // Darken down any other screens that were drawn beneath the popup.
             ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
@@ -125,8 +125,8 @@ namespace GameStateManagement
             // Center the message text.
             Viewport viewport = ScreenManager.Game.GraphicsDevice.Viewport;
             Vector2 viewportSize = new Vector2(viewport.Width, viewport.Height);
-            Vector2 textSize = fontBlack.MeasureString(message);
-            Vector2 usageSize = bShowUsage ? fontBlack.MeasureString("  OK\n   Cancel") : Vector2.Zero;
+            Vector2 textSize = font.MeasureString(message);
+            Vector2 usageSize = bShowUsage ? font.MeasureString("  OK\n   Cancel") : Vector2.Zero;
             Vector2 mesgPosition = (viewportSize - textSize) / 2;
 
             // The background includes a border somewhat larger than the text itself.
@@ -146,7 +146,7 @@ namespace GameStateManagement
 #if !SILVERLIGHT
             spriteBatch.Draw(gradientTexture, background, color);
 #endif
-            spriteBatch.DrawString(fontBlack, message, mesgPosition, color);
+            spriteBatch.DrawString(font, message, mesgPosition, color);
 
             // Usage Text for this mesg
             if (bShowUsage)
@@ -154,7 +154,7 @@ namespace GameStateManagement
                 var pos = mesgPosition + new Vector2(0.0f, textSize.Y);
                 var buttonSize = ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.A, pos, ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
                 ShootingRange.GameShell.DrawButtonText(ShootingRange.ButtonText.Buttons.B, pos + new Vector2(0.0f, buttonSize.Y), ShootingRange.GameShell.ETextJustify.LeftTop, color, spriteBatch);
-                spriteBatch.DrawString(fontBlack, " OK\n Cancel", pos + new Vector2(buttonSize.X, 0.0f), color);
+                spriteBatch.DrawString(font, " OK\n Cancel", pos + new Vector2(buttonSize.X, 0.0f), color);
             }
             spriteBatch.End();
         }
